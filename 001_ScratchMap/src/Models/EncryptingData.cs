@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace ScratchMap.Models
+{
+    public static class EncryptingData
+    {
+        private static string sol = "SALT_PLACEHOLDER";
+        private static string cryptographicAlgorithm = "SHA1";
+        private static int passIter = 2;
+        private static string initVec = "IV_PLACEHOLDER16";
+        private static int keySize = 256;
+
+        public static string Encrypt(string ishText, string pass)
+        {
+            if (string.IsNullOrEmpty(ishText))
+            {
+                return "";
+            }
+            var initVecBytes = Encoding.ASCII.GetBytes(initVec);
+            var solBytes = Encoding.ASCII.GetBytes(sol);
+            var ishTextBytes = Encoding.UTF8.GetBytes(ishText);
+            var passwordBytes = new PasswordDeriveBytes(pass, solBytes, cryptographicAlgorithm, passIter);
+            var keyBytes = passwordBytes.GetBytes(keySize / 8);
+            var symmetricKey = new RijndaelManaged();
+            symmetricKey.Mode = CipherMode.CBC;
+            byte[] cipherTextBytes = null;
+            using (var encryptor = symmetricKey.CreateEncryptor(keyBytes, initVecBytes))
+            {
+                using (var memoryStream = new MemoryStream())
+                {
+                    using (var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
+                    {
+                        cryptoStream.Write(ishTextBytes, 0, ishTextBytes.Length);
+                        cryptoStream.FlushFinalBlock();
+                        cipherTextBytes = memoryStream.ToArray();
+                        memoryStream.Close();
+                        cryptoStream.Close();
+                    }
+                }
+            }
+            symmetricKey.Clear();
+            return Convert.ToBase64String(cipherTextBytes);
+        }
+        public static string Decrypting(string ciphText, string pass)
+        {
+            if (string.IsNullOrEmpty(ciphText))
+            {
+                return "";
+            }
+            var initVecBytes = Encoding.ASCII.GetBytes(initVec);
+            var solBytes = Encoding.ASCII.GetBytes(sol);
+            var cipherTextBytes = Convert.FromBase64String(ciphText);
+            var passwordBytes = new PasswordDeriveBytes(pass, solBytes, cryptographicAlgorithm, passIter);
+            var keyBytes = passwordBytes.GetBytes(keySize / 8);
+            var symmetricKey = new RijndaelManaged();
+            symmetricKey.Mode = CipherMode.CBC;
+            var plainTextBytes = new byte[cipherTextBytes.Length];
+            int readSize = 0;
+            using (var decryptor = symmetricKey.CreateDecryptor(keyBytes, initVecBytes))
+            {
+                using (var memoryStream = new MemoryStream(cipherTextBytes))
+                {
+                    using (var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
+                    {
+                        readSize = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+                        memoryStream.Close();
+                        cryptoStream.Close();
+                    }
+                }
+            }
+            symmetricKey.Clear();
+            return Encoding.UTF8.GetString(plainTextBytes, 0, readSize);
+        }
+    }
+}
