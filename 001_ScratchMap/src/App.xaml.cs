@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using ScratchMap.Data;
 using ScratchMap.Services;
-using ScratchMap.UI;
-using ScratchMap.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -55,6 +53,7 @@ namespace ScratchMap
         public App()
         {
             InitializeComponent();
+            Context = this;
 
             // Services are registered before MainPage is built, so they can already be resolved
             // when the page is created. UserService and VisitService get the same database and

@@ -164,7 +164,7 @@ namespace ScratchMap
         private async void Remove_Clicked(object sender, EventArgs e)
         {
             firebaseService.LogEvent("ScratchMap_Remove_Clicked");
-            var answer = await this.DisplayAlert("", Resources.DeleteMessage, Resources.OK, Resources.Cancel);
+            var answer = await this.DisplayAlert("", Localization.Resources.DeleteMessage, Localization.Resources.OK, Localization.Resources.Cancel);
             if (answer)
             {
                 if (CurrentVisitID.HasValue)
@@ -176,7 +176,7 @@ namespace ScratchMap
                         result = await visitService.Delete(CurrentVisitID.Value);
                         if (!String.IsNullOrEmpty(result))
                         {
-                            await this.DisplayAlert(Resources.Error, result, Resources.OK);
+                            await this.DisplayAlert(Localization.Resources.Error, result, Localization.Resources.OK);
                         }
                         // The visit is removed from the local list even when the service returns
                         // an error text, after that error is shown.

@@ -1,8 +1,6 @@
 using System;
-using ScratchMap.Controllers;
 using ScratchMap.Models;
 using ScratchMap.UserControl;
-using ScratchMap.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 
@@ -49,11 +47,6 @@ namespace ScratchMap
         private ImageButton filterFood;
         private ImageButton filterHotel;
         private ImageButton filterShop;
-
-        public MainPage()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds the whole page in code. The "ImgButton" style must exist in the application
@@ -119,7 +112,7 @@ namespace ScratchMap
                 MyBanner = adBannerView
             };
             MenuBar = new MenuBar();
-            MenuBar.AddClicked += MenuBar_AddClicked;
+            MenuBar.AddClicked += OnAddPlace;
             MenuBar.FilterClicked += MenuBar_FilterClicked;
 
             bottomBar.Children.Add(adViewLoad);

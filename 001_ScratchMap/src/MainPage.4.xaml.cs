@@ -3,7 +3,6 @@ using ScratchMap.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Newtonsoft.Json;
-using ScratchMap.Helpers;
 using ScratchMap.Services;
 using System.Net.Http;
 using ScratchMap.UserControl;
@@ -13,7 +12,6 @@ namespace ScratchMap
 {
     public partial class MainPage
     {
-        public static object lockers = new object();
         async void OnAddPlace(object sender, EventArgs e)
         {//добавить точку
             firebaseService.LogEvent("ScratchMap_MenuBar_AddClicked");

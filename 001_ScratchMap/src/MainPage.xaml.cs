@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using ScratchMap.Data.Model;
 using ScratchMap.Infrastructure;
 using ScratchMap.Models;
-using ScratchMap.Resources;
 using ScratchMap.Services;
 using ScratchMap.UserControl;
 using Xamarin.Essentials;

@@ -65,7 +65,11 @@ namespace ScratchMap.Models
                 {
                     using (var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
-                        readSize = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+                        int read;
+                        while ((read = cryptoStream.Read(plainTextBytes, readSize, plainTextBytes.Length - readSize)) > 0)
+                        {
+                            readSize += read;
+                        }
                         memoryStream.Close();
                         cryptoStream.Close();
                     }

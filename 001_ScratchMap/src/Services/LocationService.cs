@@ -17,7 +17,7 @@ namespace ScratchMap.Services
 
         Func<string, string, string, Task> displayAlert;
 
-        public async Task<CurrentLocation> GetCurrentLocation(Func<string, string, string, Task> _displayAlert)
+        public async Task<CurrentLocation> GetCurrentLocation(Func<string, string, string, Task> _displayAlert = null)
         {
             try
             {

@@ -21,7 +21,7 @@ namespace ScratchMap.Services
             // Every platform other than Android gets the " iOS" suffix, e.g. "1.2.0 Scratch map
             // iOS".
             string version = AppInfo.Version.ToString() + " Scratch map";
-            if (DeviceInfo.Platform != DevicePlatform.Android)
+            if (Xamarin.Essentials.DeviceInfo.Platform != Xamarin.Essentials.DevicePlatform.Android)
             {
                 version += " iOS";
             }

@@ -249,7 +249,7 @@ namespace ScratchMap.Services
         /// Returns true when there is no user row or LastSync is before year 2000, which means
         /// never synced.
         /// </summary>
-        internal async Task<bool> Sync(bool req)
+        internal async Task<bool> Sync(bool req = false)
         {
             // 1. set dirty state to db
             var visits = await db.GetItemsAsync<Visit>(t => t.IsSync == false);
