@@ -7,6 +7,7 @@ using Android;
 using Android.Content;
 using ScratchMap.Infrastructure;
 
+[assembly: Dependency(typeof(ScratchMap.Droid.Infrastructure.AdInterstitialMob))]
 namespace ScratchMap.Droid.Infrastructure
 {
     /// <summary>

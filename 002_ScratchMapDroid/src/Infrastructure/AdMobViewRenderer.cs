@@ -8,6 +8,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(AdMobView), typeof(AdMobViewRenderer))]
 namespace ScratchMap.Droid.Infrastructure
 {
     public class AdMobViewRenderer : ViewRenderer<AdMobView, AdView>

@@ -18,6 +18,7 @@ using Map = Xamarin.Forms.Maps.Map;
 using MotionEvent = Android.Views.MotionEvent;
 using View = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(CustomMap), typeof(CustomMapRenderer))]
 namespace ScratchMap.Droid.Infrastructure
 {
     /// <summary>

@@ -1,4 +1,6 @@
 using ScratchMap.Infrastructure;
+
+[assembly: Xamarin.Forms.Dependency(typeof(ScratchMap.Droid.Infrastructure.DeviceInfoService))]
 namespace ScratchMap.Droid.Infrastructure
 {
     public class DeviceInfoService : IDeviceInfo

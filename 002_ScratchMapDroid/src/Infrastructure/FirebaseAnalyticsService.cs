@@ -2,6 +2,7 @@ using Android.OS;
 using Firebase.Analytics;
 using ScratchMap.Infrastructure;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ScratchMap.Droid.Infrastructure.FirebaseAnalyticsService))]
 namespace ScratchMap.Droid.Infrastructure
 {
     public class FirebaseAnalyticsService : IFirebaseAnalyticsService

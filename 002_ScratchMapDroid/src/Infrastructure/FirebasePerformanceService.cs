@@ -2,6 +2,7 @@ using Firebase.Perf;
 using Firebase.Perf.Metrics;
 using ScratchMap.Infrastructure;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ScratchMap.Droid.Infrastructure.FirebasePerformanceService))]
 namespace ScratchMap.Droid.Infrastructure
 {
     //https://firebase.google.com/docs/reference/android/com/google/firebase/perf/metrics/HttpMetric.html

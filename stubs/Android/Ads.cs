@@ -1,0 +1,151 @@
+// Stand-in for Google Mobile Ads (not served here). There is no ad network on this machine, so
+// every load fails with "no fill", reported on the UI thread; only a test's own call to
+// AdNetwork.ServeAds makes loads succeed.
+using System.Linq;
+using System.Reflection;
+using Android.OS;
+
+namespace Android.Gms.Ads
+{
+    public static class AdNetwork
+    {
+        internal static bool HasFill { get; private set; }
+
+        /// <summary>
+        /// For tests only: later loads get an ad.
+        /// </summary>
+        public static void ServeAds(bool serve)
+        {
+            HasFill = serve;
+        }
+    }
+
+    public class AdSize
+    {
+        AdSize(int width, int height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public static AdSize LargeBanner { get; } = new AdSize(320, 100);
+        public int Width { get; }
+        public int Height { get; }
+    }
+
+    public class AdRequest
+    {
+        AdRequest()
+        {
+        }
+
+        public class Builder
+        {
+            public AdRequest Build() => new AdRequest();
+        }
+    }
+
+    public class LoadAdError
+    {
+        public const int ErrorCodeNoFill = 3;
+
+        public LoadAdError(int code, string message)
+        {
+            Code = code;
+            Message = message;
+        }
+
+        public int Code { get; }
+        public string Message { get; }
+
+        internal static LoadAdError NoFill() => new LoadAdError(ErrorCodeNoFill, "No fill.");
+    }
+
+    public abstract class AdListener
+    {
+        public virtual void OnAdLoaded()
+        {
+        }
+
+        public virtual void OnAdFailedToLoad(LoadAdError p0)
+        {
+        }
+
+        public virtual void OnAdOpened()
+        {
+        }
+    }
+
+    public class AdView : Android.Views.View
+    {
+        public AdView(Android.Content.Context context) : base(context)
+        {
+        }
+
+        public AdSize AdSize { get; set; }
+        public string AdUnitId { get; set; }
+        public AdListener AdListener { get; set; }
+        public bool IsLoaded { get; private set; }
+
+        public void LoadAd(AdRequest request)
+        {
+            Looper.MainLooper.Post(() =>
+            {
+                IsLoaded = AdNetwork.HasFill;
+                if (IsLoaded)
+                {
+                    AdListener?.OnAdLoaded();
+                }
+                else
+                {
+                    AdListener?.OnAdFailedToLoad(LoadAdError.NoFill());
+                }
+            });
+        }
+    }
+}
+
+namespace Android.Gms.Ads.Interstitial
+{
+    public abstract class InterstitialAdLoadCallback
+    {
+        public virtual void OnAdFailedToLoad(LoadAdError p0)
+        {
+        }
+    }
+
+    public class InterstitialAd
+    {
+        InterstitialAd(string adUnitId)
+        {
+            AdUnitId = adUnitId;
+        }
+
+        public string AdUnitId { get; }
+        public bool IsShown { get; private set; }
+
+        /// <summary>
+        /// A loaded ad reaches the callback's method registered as Java's "onAdLoaded".
+        /// </summary>
+        public static void Load(Android.Content.Context context, string adUnitId, AdRequest adRequest, InterstitialAdLoadCallback loadCallback)
+        {
+            Looper.MainLooper.Post(() =>
+            {
+                if (!AdNetwork.HasFill)
+                {
+                    loadCallback.OnAdFailedToLoad(LoadAdError.NoFill());
+                    return;
+                }
+                var onAdLoaded = loadCallback.GetType()
+                    .GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                    .First(m => m.GetCustomAttribute<Android.Runtime.RegisterAttribute>()?.Name == "onAdLoaded");
+                onAdLoaded.Invoke(loadCallback, new object[] { new InterstitialAd(adUnitId) });
+            });
+        }
+
+        public void Show(Android.App.Activity activity)
+        {
+            IsShown = true;
+        }
+    }
+}
