@@ -17,7 +17,7 @@ namespace ScratchMap.Services
     {
         private IFirebasePerformanceService firebasePerformance;
 
-        public static string SiteName => "https://api.example";
+        public static string SiteName => Environment.GetEnvironmentVariable("SCRATCHMAP_API_URL") ?? "https://api.example";
         
         public RestService()
         {
