@@ -1,6 +1,7 @@
 // Stand-in for Google Mobile Ads (not served here). There is no ad network on this machine, so
 // every load fails with "no fill", reported on the UI thread; only a test's own call to
 // AdNetwork.ServeAds makes loads succeed.
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Android.OS;
@@ -121,8 +122,12 @@ namespace Android.Gms.Ads.Interstitial
             AdUnitId = adUnitId;
         }
 
+        /// <summary>
+        /// Every interstitial ad shown so far.
+        /// </summary>
+        public static List<InterstitialAd> Shown { get; } = new List<InterstitialAd>();
+
         public string AdUnitId { get; }
-        public bool IsShown { get; private set; }
 
         /// <summary>
         /// A loaded ad reaches the callback's method registered as Java's "onAdLoaded".
@@ -145,7 +150,7 @@ namespace Android.Gms.Ads.Interstitial
 
         public void Show(Android.App.Activity activity)
         {
-            IsShown = true;
+            Shown.Add(this);
         }
     }
 }

@@ -33,6 +33,11 @@ namespace ScratchMap.Phone
         readonly List<string> crashes = new List<string>();
         Marker infoWindowMarker;
 
+        /// <summary>
+        /// Pool threads that the program hosting the phone keeps at work before the app starts.
+        /// </summary>
+        int hostWorkers;
+
         public static int Main(string[] args)
         {
             var phone = new Phone();
@@ -70,6 +75,7 @@ namespace ScratchMap.Phone
         /// </summary>
         public void Start()
         {
+            hostWorkers = BusyWorkers();
             looper.UnhandledException += e => crashes.Add(e.ToString());
             var app = Assembly.Load("ScratchMap.Droid");
             var launcher = app.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -128,8 +134,9 @@ namespace ScratchMap.Phone
         }
 
         /// <summary>
-        /// The page on top once the app has settled: the screen is taken until it stays the same
-        /// for half a second (the app's own work, its database and server calls, run meanwhile).
+        /// The page on top once the app has settled: the screen is taken until it has stayed the
+        /// same for half a second with no more pool threads at work than before the app started (the
+        /// app's database work runs there).
         /// </summary>
         public string Screen()
         {
@@ -140,10 +147,21 @@ namespace ScratchMap.Phone
             {
                 Thread.Sleep(125);
                 var screen = looper.Invoke(Draw).GetAwaiter().GetResult();
-                stable = screen == last ? stable + 1 : 0;
+                var idle = BusyWorkers() <= hostWorkers && ThreadPool.PendingWorkItemCount == 0;
+                stable = screen == last && idle ? stable + 1 : 0;
                 last = screen;
             }
             return last;
+        }
+
+        /// <summary>
+        /// Pool threads at work other than the caller's.
+        /// </summary>
+        static int BusyWorkers()
+        {
+            ThreadPool.GetMaxThreads(out var maxWorkers, out _);
+            ThreadPool.GetAvailableThreads(out var idleWorkers, out _);
+            return maxWorkers - idleWorkers - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
         }
 
         string Draw()
