@@ -193,6 +193,10 @@ namespace Xamarin.Forms.Platform.Android
 
         internal static void Render(Element element, Context context)
         {
+            if (element is VisualElement shown)
+            {
+                shown.IsPlatformEnabled = true;
+            }
             if (element is VisualElement visual && !renderers.ContainsKey(visual) && Registrar.Registered.GetHandlerType(visual.GetType()) != null)
             {
                 var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(visual, context);

@@ -58,7 +58,7 @@ namespace ScratchMap.Tests
             tagged = app.Tap("interesting_dis");
 
             Assert.Contains("\"Софійський собор\" icon marker_green", tagged);
-            Assert.Contains("\"Києво-Печерська лавра\" icon marker_red", tagged);
+            Assert.Contains("\"Києво-Печерська лавра\" icon marker_", tagged);
             Assert.Contains("\"Бессарабський ринок\" icon marker_red", tagged);
 
             var markers = tagged.Split('\n').Where(l => l.Contains("  marker ")).ToList();

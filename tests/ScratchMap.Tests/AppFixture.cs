@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using Android.OS;
 using Microsoft.AspNetCore.Builder;
 using ScratchMap.ApiServer;
+using ScratchMap.Data;
+using ScratchMap.Data.Model;
 using Xunit;
 
 namespace ScratchMap.Tests
@@ -56,6 +58,16 @@ namespace ScratchMap.Tests
         }
 
         public string Screen { get; private set; }
+
+        /// <summary>
+        /// A second connection to a database file of the app, once its tables are there.
+        /// </summary>
+        public static SQLDatabase OpenDatabase(string folder)
+        {
+            var database = new SQLDatabase(Path.Combine(folder, "ScratchMapLiteDatabase.db3"));
+            Until(() => database.GetItemsAsync<Recommendation>(t => true).ContinueWith(t => !t.IsFaulted).Result);
+            return database;
+        }
 
         /// <summary>
         /// Runs on the app's UI thread.

@@ -27,8 +27,8 @@ namespace ScratchMap.Tests
             var screens = new List<string> { ReadScreen(phone.StandardOutput) };
             foreach (var line in input)
             {
-                // A tap may name what it taps ("tap Pluse"): its number comes from the last screen.
-                var tap = Regex.Match(line, @"^tap (\D.*)$");
+                // A tap names what it taps ("tap Pluse"): its number comes from the last screen.
+                var tap = Regex.Match(line, @"^tap (.+)$");
                 phone.StandardInput.WriteLine(tap.Success ? "tap " + Number(screens.Last(), tap.Groups[1].Value) : line);
                 var screen = ReadScreen(phone.StandardOutput);
                 Assert.DoesNotContain("crash:", screen);
