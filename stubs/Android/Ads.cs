@@ -23,15 +23,7 @@ namespace Android.Gms.Ads
 
     public class AdSize
     {
-        AdSize(int width, int height)
-        {
-            Width = width;
-            Height = height;
-        }
-
-        public static AdSize LargeBanner { get; } = new AdSize(320, 100);
-        public int Width { get; }
-        public int Height { get; }
+        public static AdSize LargeBanner { get; } = new AdSize();
     }
 
     public class AdRequest
@@ -46,20 +38,12 @@ namespace Android.Gms.Ads
         }
     }
 
+    /// <summary>
+    /// The only error here: no ad to serve.
+    /// </summary>
     public class LoadAdError
     {
-        public const int ErrorCodeNoFill = 3;
-
-        public LoadAdError(int code, string message)
-        {
-            Code = code;
-            Message = message;
-        }
-
-        public int Code { get; }
-        public string Message { get; }
-
-        internal static LoadAdError NoFill() => new LoadAdError(ErrorCodeNoFill, "No fill.");
+        internal static LoadAdError NoFill() => new LoadAdError();
     }
 
     public abstract class AdListener

@@ -90,8 +90,6 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        R = 30,
-        S = 31,
         Tiramisu = 33
     }
 
@@ -357,12 +355,7 @@ namespace Android.Views
 
             public LayoutParams(int width, int height)
             {
-                Width = width;
-                Height = height;
             }
-
-            public int Width { get; }
-            public int Height { get; }
         }
     }
 

@@ -4,7 +4,6 @@
 // phone's answer.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -31,17 +30,10 @@ namespace Xamarin.Forms
         /// <summary>
         /// Alerts the app has asked for and nobody has answered yet, oldest first.
         /// </summary>
-        public static ObservableCollection<AlertArguments> Alerts { get; } = new ObservableCollection<AlertArguments>();
-
-        public static bool IsInitialized { get; private set; }
+        public static List<AlertArguments> Alerts { get; } = new List<AlertArguments>();
 
         public static void Init(Context activity, Bundle bundle)
         {
-            if (IsInitialized)
-            {
-                return;
-            }
-            IsInitialized = true;
             Device.PlatformServices = new AndroidPlatformServices();
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
@@ -124,7 +116,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     public interface IVisualElementRenderer : IRegisterable
     {
-        VisualElement Element { get; }
         void SetElement(VisualElement element);
     }
 
@@ -150,8 +141,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public TView Element { get; private set; }
         public TNativeView Control { get; private set; }
-
-        VisualElement IVisualElementRenderer.Element => Element;
 
         public void SetElement(VisualElement element)
         {
@@ -215,8 +204,6 @@ namespace Xamarin.Forms.Platform.Android
 
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
-        public Application Application { get; private set; }
-
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
         }
@@ -227,7 +214,6 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         protected void LoadApplication(Application application)
         {
-            Application = application;
             Platform.Render(application, this);
             application.DescendantAdded += (s, e) => Platform.Render(e.Element, this);
             if (application.MainPage is NavigationPage navigation)

@@ -14,11 +14,11 @@ namespace Xamarin
 {
     public static class FormsMaps
     {
-        public static bool IsInitialized { get; private set; }
-
+        /// <summary>
+        /// Nothing to set up: the map renderer is registered by the app itself.
+        /// </summary>
         public static void Init(Context activity, Bundle bundle)
         {
-            IsInitialized = true;
         }
     }
 }
