@@ -91,6 +91,11 @@ namespace ScratchMap.Phone
         {
             var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             double Number(int i) => double.Parse(words[i], CultureInfo.InvariantCulture);
+            var alertOpen = looper.Invoke(() => Forms.Alerts.Count > 0).GetAwaiter().GetResult();
+            if (alertOpen && new[] { "tap", "map", "zoom", "marker", "info", "back" }.Contains(words[0]))
+            {
+                return "the alert is open: ok or cancel\n";
+            }
             switch (words[0])
             {
                 case "tap":

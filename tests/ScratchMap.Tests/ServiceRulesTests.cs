@@ -49,6 +49,33 @@ namespace ScratchMap.Tests
         }
 
         [Fact]
+        public async Task LocationService_ShowsAndRemovesTheOnePointOnAMap()
+        {
+            var service = new LocationService();
+            service.Cancel();
+            var map = await AppFixture.OnUi(() => new Map(new MapSpan(new Position(0, 0), 1, 1)));
+            await AppFixture.OnUi(() =>
+            {
+                map.Pins.Add(new Pin { Label = "old" });
+                service.ShowPointOnMap(new CurrentLocation { Latitude = 49.84, Longitude = 24.03 }, map, "");
+                return 0;
+            });
+            AppFixture.Until(() => map.VisibleRegion?.Center == new Position(49.84, 24.03));
+            var pin = Assert.Single(map.Pins);
+            Assert.Equal("Point", pin.Label);
+            service.RemovePointOnMap(pin, map);
+            Assert.Empty(map.Pins);
+
+            await AppFixture.OnUi(() =>
+            {
+                service.ShowPointOnMap(null, map, "");
+                return 0;
+            });
+            AppFixture.Until(() => map.VisibleRegion.Center == new Position(50.45, 30.52333));
+            Assert.Empty(map.Pins);
+        }
+
+        [Fact]
         public async Task VisitService_TagEdit_SetsAndClearsBitsAndMarksForSync()
         {
             var db = FreshDatabase();
