@@ -34,7 +34,7 @@ namespace ScratchMap.Droid {
             private Drawable() {
             }
         }
-    
+        
         public partial class Id {
         
             // aapt resource value: 0x7f0a0000
@@ -53,7 +53,7 @@ namespace ScratchMap.Droid {
             private Id() {
             }
         }
-    
+        
         public partial class Layout {
         
             // aapt resource value: 0x7f0d0000
