@@ -42,16 +42,17 @@ namespace ScratchMap
                 };
                 BuildCircles(circle, 0);
 
-                // Distance check and save run off the UI thread; opening the new visit has to
-                // return to the main thread because it touches map and view elements.
+                // Distance check and save run off the UI thread; adding and opening the new visit
+                // have to return to the main thread because they touch the visit list, map and
+                // view elements.
                 Task.Run(async () =>
                 {
                     Position position = pin.Position;
                     bool isRealVisit = await IsRealVisit(position);
                     var newVisit = await visitService.Set(position, rating, isRealVisit);
-                    mapContext.Me.Add(newVisit);
                     await MainThread.InvokeOnMainThreadAsync(async () =>
                     {
+                        mapContext.Me.Add(newVisit);
                         await OpenVisit(newVisit);
                     });
                 });

@@ -250,6 +250,8 @@ namespace ScratchMap
                 {
                     map.Pins.Clear();
                     map.CustomPins.Clear();
+                    // The pins are gone, so turning the world filter on again rebuilds them.
+                    lastTagID = 0;
                 }
 
                 //Посещения
@@ -458,7 +460,7 @@ namespace ScratchMap
             if (currentLocation != null)
             {
                 var myLocation = new Position(currentLocation.Latitude, currentLocation.Longitude);
-                var span = MapSpan.FromCenterAndRadius(myLocation, map.VisibleRegion.Radius);
+                var span = MapSpan.FromCenterAndRadius(myLocation, map.VisibleRegion == null ? Distance.FromKilometers(0.5) : map.VisibleRegion.Radius);
                 map.MoveToRegion(span);
                 AddPin(myLocation, false);
             }

@@ -7,7 +7,6 @@ using Android.OS;
 using Microsoft.AspNetCore.Builder;
 using ScratchMap.ApiServer;
 using ScratchMap.Data;
-using ScratchMap.Data.Model;
 using Xunit;
 
 namespace ScratchMap.Tests
@@ -60,13 +59,11 @@ namespace ScratchMap.Tests
         public string Screen { get; private set; }
 
         /// <summary>
-        /// A second connection to a database file of the app, once its tables are there.
+        /// A second connection to a database file of the app, queried as soon as it is made.
         /// </summary>
         public static SQLDatabase OpenDatabase(string folder)
         {
-            var database = new SQLDatabase(Path.Combine(folder, "ScratchMapLiteDatabase.db3"));
-            Until(() => database.GetItemsAsync<Recommendation>(t => true).ContinueWith(t => !t.IsFaulted).Result);
-            return database;
+            return new SQLDatabase(Path.Combine(folder, "ScratchMapLiteDatabase.db3"));
         }
 
         /// <summary>

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Firebase.Perf;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using ScratchMap.Data;
 using ScratchMap.Data.Model;
 using ScratchMap.Models;
@@ -67,10 +69,32 @@ namespace ScratchMap.Tests
         }
 
         [Fact]
+        public async Task NullReply_GivesAFailedResultWithTheStatus()
+        {
+            var server = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0" });
+            server.MapPost("/api/SyncMapVisit", () => Results.Text("null", "application/json"));
+            await server.StartAsync();
+            Environment.SetEnvironmentVariable("SCRATCHMAP_API_URL", server.Urls.First());
+            try
+            {
+                var result = await rest.Sync(new List<Visit>(), Guid.NewGuid());
+
+                Assert.False(result.Success);
+                Assert.EndsWith("Status code OK", result.Error);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SCRATCHMAP_API_URL", app.Url);
+                await server.StopAsync();
+            }
+        }
+
+        [Fact]
         public async Task TagGoesOutWithTheNextSync_AndADeletedVisitLeavesTheServer()
         {
             var own = await visits.Set(new Position(50.4470, 30.5221), 0, false);
             await visits.TagEdit(own.VisitID, TagEnum.shop, true);
+            await app.WithServerDown(() => visits.Sync(true));
             await visits.Sync();
 
             var friend = await OtherDevice(50.40, 30.40);
@@ -91,6 +115,7 @@ namespace ScratchMap.Tests
             await visits.Set(new Position(50.4349, 30.5571), 1, false);
             await visits.Sync(true);
             await visits.Sync(true);
+            Assert.False(await visits.Sync());
 
             var recommendations = await db.GetItemsAsync<Recommendation>(r => true);
             Assert.Equal(3, recommendations.Count);

@@ -20,15 +20,15 @@ namespace ScratchMap.Data
         public SQLDatabase(string dbPath)
         {
             database = new SQLiteAsyncConnection(dbPath);
-            // Table creation is started but not awaited, so queries issued right after
-            // construction may run before the tables exist.
-            database.CreateTableAsync<ErrorMessage>();
-            database.CreateTableAsync<UserModal>();
-            database.CreateTableAsync<Visit>();
-            database.CreateTableAsync<MapShared>();
-            database.CreateTableAsync<SharedVisit>();
-            database.CreateTableAsync<WorldVisit>();
-            database.CreateTableAsync<Recommendation>();
+            // Each table is created before the constructor returns, so a query issued right after
+            // construction finds it.
+            database.CreateTableAsync<ErrorMessage>().Wait();
+            database.CreateTableAsync<UserModal>().Wait();
+            database.CreateTableAsync<Visit>().Wait();
+            database.CreateTableAsync<MapShared>().Wait();
+            database.CreateTableAsync<SharedVisit>().Wait();
+            database.CreateTableAsync<WorldVisit>().Wait();
+            database.CreateTableAsync<Recommendation>().Wait();
         }
 
         public Task<List<T>> GetItemsAsync<T>(Expression<Func<T, bool>> filterData) where T : new()

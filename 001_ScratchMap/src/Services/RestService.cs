@@ -193,9 +193,9 @@ namespace ScratchMap.Services
                         string message = await response.Content.ReadAsStringAsync();
                         //PATCH! remove Zero Width No-Break Space.
                         message = message.Replace('\xFEFF', ' ');
-                        // DeserializeObject returns null for a body of "null", which would make
-                        // the result.Success check throw and land in the generic catch below.
-                        result = JsonConvert.DeserializeObject<T>(message);
+                        // DeserializeObject returns null for a body of "null"; the fresh T is kept
+                        // then, so the reply counts as a failure with the fallback message below.
+                        result = JsonConvert.DeserializeObject<T>(message) ?? result;
                     }
                 }
 

@@ -94,9 +94,8 @@ namespace ScratchMap.Services
             List<MapShared> oldShared = await db.GetItemsAsync<MapShared>(t => true);
             // Makes the local friend list match the list the server returns: codes the server no
             // longer lists are deleted here, and new ones are inserted below.
-            oldShared
-                .Where(shared => !saveResult.Friends.Contains(shared.Code))
-                .ForEach(async removed => await db.DeleteAsync(removed));
+            await db.DeleteAllAsync(oldShared
+                .Where(shared => !saveResult.Friends.Contains(shared.Code)).ToList());
 
             foreach (string friendCode in saveResult.Friends)
             {

@@ -251,17 +251,8 @@ namespace ScratchMap.Services
         /// </summary>
         internal async Task<bool> Sync(bool req = false)
         {
-            // 1. set dirty state to db
+            // 1. take the dirty visits; they are marked synced only once the server took them
             var visits = await db.GetItemsAsync<Visit>(t => t.IsSync == false);
-            if (visits.Any())
-            {
-                // Flags are set before the upload below, whatever its result.
-                visits.ForEach(async v =>
-                {
-                    v.IsSync = true;
-                    await db.UpdateAsync(v);
-                });
-            }
 
             // 2. Update shared,world and recommendations
             var user = await db.GetItemAsync<UserModal>(t => true);
@@ -279,6 +270,18 @@ namespace ScratchMap.Services
                     var data = await restService.Sync(visits, user.UserID);
                     if (data != null && data.Success)
                     {
+                        // A visit is marked synced as it was sent; one tagged again during the
+                        // call stays marked for the next sync.
+                        foreach (var v in visits)
+                        {
+                            var sent = await db.GetItemAsync<Visit>(t => t.VisitID == v.VisitID && t.TagID == v.TagID);
+                            if (sent != null)
+                            {
+                                sent.IsSync = true;
+                                await db.UpdateAsync(sent);
+                            }
+                        }
+
                         // Done flags are captured before the table is cleared, so they survive the
                         // reload and are matched by MapRecommendationID. Duplicate IDs make
                         // ToDictionary throw.
@@ -324,6 +327,13 @@ namespace ScratchMap.Services
                             CountVisit = f.CountVisit,
                             IsDone = recommendationsDone.ContainsKey(f.MapRecommendationID)
                         }));
+
+                        // LastSync is stored only after a successful reply, so a failed sync runs
+                        // again on the next call. The row is read again so that filter changes
+                        // made during the call are kept.
+                        var stored = await db.GetItemAsync<UserModal>(t => t.UserID == user.UserID);
+                        stored.LastSync = user.LastSync;
+                        await db.UpdateAsync(stored);
                     }
                 }
             }
