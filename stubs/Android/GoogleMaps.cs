@@ -68,18 +68,27 @@ namespace Android.Gms.Maps.Model
 
     public class Marker
     {
-        internal Marker(MarkerOptions options)
+        readonly GoogleMap map;
+
+        internal Marker(MarkerOptions options, GoogleMap map)
         {
             Position = options.Position;
             Title = options.Title;
             Snippet = options.Snippet;
             Icon = options.Icon;
+            this.map = map;
         }
 
         public LatLng Position { get; }
         public string Title { get; }
         public string Snippet { get; }
         public BitmapDescriptor Icon { get; }
+        public bool IsInfoWindowShown => map.InfoWindowMarker == this;
+
+        /// <summary>
+        /// Draws the marker's info window again from the map's adapter.
+        /// </summary>
+        public void ShowInfoWindow() => map.ShowInfoWindow(this);
     }
 
     public class Circle
@@ -108,7 +117,7 @@ namespace Android.Gms.Maps
 
         public Marker AddMarker(MarkerOptions options)
         {
-            var marker = new Marker(options);
+            var marker = new Marker(options, this);
             Markers.Add(marker);
             return marker;
         }
@@ -125,6 +134,12 @@ namespace Android.Gms.Maps
         }
 
         /// <summary>
+        /// The marker whose info window is open, and that window as last drawn.
+        /// </summary>
+        public Marker InfoWindowMarker { get; private set; }
+        public Android.Views.View InfoWindow { get; private set; }
+
+        /// <summary>
         /// A tap on a marker: unless a handler takes it, its info window opens, made by the
         /// adapter; null when no window opens or the adapter leaves the default one.
         /// </summary>
@@ -132,11 +147,18 @@ namespace Android.Gms.Maps
         {
             var args = new MarkerClickEventArgs(marker);
             MarkerClick?.Invoke(this, args);
+            InfoWindowMarker = null;
             if (args.Handled || infoWindowAdapter == null)
             {
                 return null;
             }
-            return infoWindowAdapter.GetInfoWindow(marker) ?? infoWindowAdapter.GetInfoContents(marker);
+            return ShowInfoWindow(marker);
+        }
+
+        internal Android.Views.View ShowInfoWindow(Marker marker)
+        {
+            InfoWindowMarker = marker;
+            return InfoWindow = infoWindowAdapter.GetInfoWindow(marker) ?? infoWindowAdapter.GetInfoContents(marker);
         }
 
         public void ClickInfoWindow(Marker marker)

@@ -109,12 +109,19 @@ namespace ScratchMap.Phone
                         map.SetVisibleRegion(MapSpan.FromCenterAndRadius(map.VisibleRegion.Center, new Distance(Number(1))));
                     });
                 case "marker":
-                    return looper.Invoke(() =>
+                    var window = looper.Invoke(() =>
                     {
                         infoWindowMarker = markers[(int)Number(1) - 1];
-                        var window = NativeMap().ClickMarker(infoWindowMarker);
-                        return window == null ? "" : "info window:\n" + Describe(window);
+                        return NativeMap().ClickMarker(infoWindowMarker);
                     }).GetAwaiter().GetResult();
+                    if (window == null)
+                    {
+                        return "";
+                    }
+                    // The window as first drawn, then as drawn again while the app settled.
+                    Screen();
+                    var redrawn = looper.Invoke(() => NativeMap().InfoWindow).GetAwaiter().GetResult();
+                    return "info window:\n" + Describe(window) + (redrawn == window ? "" : "info window, drawn again:\n" + Describe(redrawn));
                 case "info":
                     return Run(() => NativeMap().ClickInfoWindow(infoWindowMarker));
                 case "ok":

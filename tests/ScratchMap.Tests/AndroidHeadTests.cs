@@ -67,12 +67,17 @@ namespace ScratchMap.Tests
             var window = app.Phone.Input("marker " + MarkerOf("Софійський собор"));
             Assert.Contains("\"Софійський собор\"", window);
             Assert.Contains("\"Володимирська вулиця, 24, Київ\"", window);
-            Assert.Contains("image: 74 bytes", window);
+            // The tap does not wait for the download: the placeholder first, then the image.
+            Assert.Matches(@"image: image_placeholder\n(.*\n)*info window, drawn again:\n  image: 74 bytes", window);
             Assert.Contains("image: image_placeholder", app.Phone.Input("marker " + MarkerOf("Бессарабський ринок")));
 
             app.Phone.Input("marker " + MarkerOf("Софійський собор"));
             app.Phone.Input("info");
             Assert.Contains(Android.Content.Context.StartedIntents, i => i.Data.ToString().Contains("Софійський_собор") && i.Flags == Android.Content.ActivityFlags.NewTask);
+
+            // The world filter off and on again brings the recommendation pins back.
+            Assert.DoesNotContain("  marker ", app.Tap("words"));
+            Assert.Contains("\"Софійський собор\" icon marker_green", app.Tap("words_dis"));
 
             app.Tap("interesting");
             app.Tap("food");

@@ -28,6 +28,12 @@ namespace ScratchMap.Droid.Infrastructure
     public class CustomMapRenderer : MapRenderer, GoogleMap.IInfoWindowAdapter
     {
         List<CustomPin> customPins;
+        /// <summary>
+        /// The marker whose image download has ended, and that image, for the redraw of its info
+        /// window.
+        /// </summary>
+        Marker imageMarker;
+        Android.Graphics.Bitmap imageBitmap;
 
         public CustomMapRenderer(Context context)
             : base(context)
@@ -133,17 +139,34 @@ namespace ScratchMap.Droid.Infrastructure
                     address.Text = marker.Snippet;
                 }
 
-                // This blocks the calling thread until the download ends; the pin's Name is used
-                // as the image URL.
-                var bitmap = getBitmapFromURL(customPin.Name).GetAwaiter().GetResult();
+                // The pin's Name is used as the image URL. The download runs off the UI thread;
+                // when it ends, the window is drawn again, with the image, if it is still shown.
+                var bitmap = default(Android.Graphics.Bitmap);
+                if (marker.Equals(imageMarker))
+                {
+                    bitmap = imageBitmap;
+                    imageMarker = null;
+                }
+                else
+                {
+                    getBitmapFromURL(customPin.Name).ContinueWith(download => Device.BeginInvokeOnMainThread(() =>
+                    {
+                        imageMarker = marker;
+                        imageBitmap = download.Result;
+                        if (marker.IsInfoWindowShown)
+                        {
+                            marker.ShowInfoWindow();
+                        }
+                    }));
+                }
                 if (bitmap != null)
                 {
                     image.SetImageBitmap(bitmap);
                 }
                 else
                 {
-                    // Any download or decode failure gives a null bitmap, and the placeholder
-                    // image is shown instead.
+                    // Until the download ends, and after any download or decode failure (a null
+                    // bitmap), the placeholder image is shown.
                     image.SetImageResource(Resource.Drawable.image_placeholder);
                 }
 
@@ -183,9 +206,11 @@ namespace ScratchMap.Droid.Infrastructure
                     var connection = url.OpenConnection();
                     connection.DoInput = true;
                     connection.Connect();
-                    var input = connection.InputStream;
-                    var myBitmap = Android.Graphics.BitmapFactory.DecodeStream(input);
-                    return myBitmap;
+                    using (var input = connection.InputStream)
+                    {
+                        var myBitmap = Android.Graphics.BitmapFactory.DecodeStream(input);
+                        return myBitmap;
+                    }
                 }
                 catch
                 {
