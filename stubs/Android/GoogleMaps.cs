@@ -136,7 +136,7 @@ namespace Android.Gms.Maps
         /// <summary>
         /// The marker whose info window is open, and that window as last drawn.
         /// </summary>
-        public Marker InfoWindowMarker { get; private set; }
+        internal Marker InfoWindowMarker { get; private set; }
         public Android.Views.View InfoWindow { get; private set; }
 
         /// <summary>

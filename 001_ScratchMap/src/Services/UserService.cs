@@ -6,7 +6,6 @@ using ScratchMap.Data;
 using ScratchMap.Data.Model;
 using ScratchMap.Models;
 using Xamarin.Essentials;
-using Xamarin.Forms.Internals;
 
 namespace ScratchMap.Services
 {
