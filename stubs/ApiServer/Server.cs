@@ -61,7 +61,7 @@ namespace ScratchMap.ApiServer
 
         static T Decrypt<T>(MapVisitsRequest request)
         {
-            return JsonConvert.DeserializeObject<T>(EncryptingData.Decrypting(request.MapVisits, request.MapVisitsDeviceKey + KeySuffix));
+            return JsonConvert.DeserializeObject<T>(EncryptingData.Decrypt(request.MapVisits, request.MapVisitsDeviceKey + KeySuffix));
         }
 
         Dictionary<Guid, Visit> VisitsOf(Guid deviceKey)

@@ -17,11 +17,11 @@ namespace ScratchMap.Tests
             var cipher = EncryptingData.Encrypt(json, "device-a" + "KEY_SUFFIX_PLACEHOLDER");
 
             Assert.NotEqual(json, cipher);
-            Assert.Equal(json, EncryptingData.Decrypting(cipher, "device-a" + "KEY_SUFFIX_PLACEHOLDER"));
+            Assert.Equal(json, EncryptingData.Decrypt(cipher, "device-a" + "KEY_SUFFIX_PLACEHOLDER"));
             string wrong;
             try
             {
-                wrong = EncryptingData.Decrypting(cipher, "device-b" + "KEY_SUFFIX_PLACEHOLDER");
+                wrong = EncryptingData.Decrypt(cipher, "device-b" + "KEY_SUFFIX_PLACEHOLDER");
             }
             catch (CryptographicException)
             {

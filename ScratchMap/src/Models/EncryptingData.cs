@@ -7,22 +7,22 @@ namespace ScratchMap.Models
 {
     public static class EncryptingData
     {
-        private static string sol = "SALT_PLACEHOLDER";
+        private static string salt = "SALT_PLACEHOLDER";
         private static string cryptographicAlgorithm = "SHA1";
         private static int passIter = 2;
         private static string initVec = "IV_PLACEHOLDER16";
         private static int keySize = 256;
 
-        public static string Encrypt(string ishText, string pass)
+        public static string Encrypt(string plainText, string pass)
         {
-            if (string.IsNullOrEmpty(ishText))
+            if (string.IsNullOrEmpty(plainText))
             {
                 return "";
             }
             var initVecBytes = Encoding.ASCII.GetBytes(initVec);
-            var solBytes = Encoding.ASCII.GetBytes(sol);
-            var ishTextBytes = Encoding.UTF8.GetBytes(ishText);
-            var passwordBytes = new PasswordDeriveBytes(pass, solBytes, cryptographicAlgorithm, passIter);
+            var saltBytes = Encoding.ASCII.GetBytes(salt);
+            var plainTextBytes = Encoding.UTF8.GetBytes(plainText);
+            var passwordBytes = new PasswordDeriveBytes(pass, saltBytes, cryptographicAlgorithm, passIter);
             var keyBytes = passwordBytes.GetBytes(keySize / 8);
             var symmetricKey = new RijndaelManaged();
             symmetricKey.Mode = CipherMode.CBC;
@@ -33,7 +33,7 @@ namespace ScratchMap.Models
                 {
                     using (var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        cryptoStream.Write(ishTextBytes, 0, ishTextBytes.Length);
+                        cryptoStream.Write(plainTextBytes, 0, plainTextBytes.Length);
                         cryptoStream.FlushFinalBlock();
                         cipherTextBytes = memoryStream.ToArray();
                         memoryStream.Close();
@@ -44,16 +44,16 @@ namespace ScratchMap.Models
             symmetricKey.Clear();
             return Convert.ToBase64String(cipherTextBytes);
         }
-        public static string Decrypting(string ciphText, string pass)
+        public static string Decrypt(string cipherText, string pass)
         {
-            if (string.IsNullOrEmpty(ciphText))
+            if (string.IsNullOrEmpty(cipherText))
             {
                 return "";
             }
             var initVecBytes = Encoding.ASCII.GetBytes(initVec);
-            var solBytes = Encoding.ASCII.GetBytes(sol);
-            var cipherTextBytes = Convert.FromBase64String(ciphText);
-            var passwordBytes = new PasswordDeriveBytes(pass, solBytes, cryptographicAlgorithm, passIter);
+            var saltBytes = Encoding.ASCII.GetBytes(salt);
+            var cipherTextBytes = Convert.FromBase64String(cipherText);
+            var passwordBytes = new PasswordDeriveBytes(pass, saltBytes, cryptographicAlgorithm, passIter);
             var keyBytes = passwordBytes.GetBytes(keySize / 8);
             var symmetricKey = new RijndaelManaged();
             symmetricKey.Mode = CipherMode.CBC;
