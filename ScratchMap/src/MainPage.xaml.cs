@@ -305,9 +305,9 @@ namespace ScratchMap
         {
             if (layer == 1)
             {
-                var alfa = Helper.GetAlfa(rating);
+                var alpha = Helper.GetAlpha(rating);
                 var hex = "ffffff";
-                return (Color.FromHex("#" + hex), Color.FromHex("#" + alfa + hex));
+                return (Color.FromHex("#" + hex), Color.FromHex("#" + alpha + hex));
             }
             else if (layer == 2)
             {

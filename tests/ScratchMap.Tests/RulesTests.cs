@@ -39,10 +39,10 @@ namespace ScratchMap.Tests
         [InlineData(-0.01, "FEF484", "aa")]
         [InlineData(-1.6, "DF573D", "77")]
         [InlineData(-1.61, "ff0000", "66")]
-        public void Helper_ColourBandsChangeAtTheirEdges(double rating, string color, string alfa)
+        public void Helper_ColourBandsChangeAtTheirEdges(double rating, string color, string alpha)
         {
             Assert.Equal(color, Helper.GetColor(rating));
-            Assert.Equal(alfa, Helper.GetAlfa(rating));
+            Assert.Equal(alpha, Helper.GetAlpha(rating));
         }
 
         [Fact]

@@ -42,7 +42,7 @@ namespace ScratchMap.Models
             }
             return "ff0000";
         }
-        public static string GetAlfa(double rating)
+        public static string GetAlpha(double rating)
         {
             if (rating >= 1.6)
             {
