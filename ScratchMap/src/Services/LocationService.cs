@@ -73,16 +73,15 @@ namespace ScratchMap.Services
 
         public double GetDistance(double longitude, double latitude, double otherLongitude, double otherLatitude)
         {
-            var d1 = latitude * (Math.PI / 180.0);
-            var num1 = longitude * (Math.PI / 180.0);
-            var d2 = otherLatitude * (Math.PI / 180.0);
-            // num2 holds the longitude difference in radians, not the second longitude.
-            var num2 = otherLongitude * (Math.PI / 180.0) - num1;
-            var d3 = Math.Pow(Math.Sin((d2 - d1) / 2.0), 2.0) + Math.Cos(d1) * Math.Cos(d2) * Math.Pow(Math.Sin(num2 / 2.0), 2.0);
+            var latitudeRadians = latitude * (Math.PI / 180.0);
+            var longitudeRadians = longitude * (Math.PI / 180.0);
+            var otherLatitudeRadians = otherLatitude * (Math.PI / 180.0);
+            var longitudeDifference = otherLongitude * (Math.PI / 180.0) - longitudeRadians;
+            var haversine = Math.Pow(Math.Sin((otherLatitudeRadians - latitudeRadians) / 2.0), 2.0) + Math.Cos(latitudeRadians) * Math.Cos(otherLatitudeRadians) * Math.Pow(Math.Sin(longitudeDifference / 2.0), 2.0);
 
             // Haversine great-circle distance in metres, with an earth radius of 6,376,500 m.
             // Example: two points 0.01° of latitude apart on the same meridian give about 1,113 m.
-            return 6376500.0 * (2.0 * Math.Atan2(Math.Sqrt(d3), Math.Sqrt(1.0 - d3)));
+            return 6376500.0 * (2.0 * Math.Atan2(Math.Sqrt(haversine), Math.Sqrt(1.0 - haversine)));
         }
 
         public void Cancel()
