@@ -170,7 +170,7 @@ namespace ScratchMap.Services
 
             try
             {
-                HttpStatusCode statustCode;
+                HttpStatusCode statusCode;
 
                 using (var dataContent = new StringContent(json, Encoding.UTF8, "application/json"))
                 using (var client = new HttpClient())
@@ -186,7 +186,7 @@ namespace ScratchMap.Services
                     // TaskCanceledException and is caught by the general handler with code 556.
                     firebasePerformance.StopHttpMetric(metric, (int)response.StatusCode);
 
-                    statustCode = response.StatusCode;
+                    statusCode = response.StatusCode;
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -206,7 +206,7 @@ namespace ScratchMap.Services
                     return result;
 
                 if (string.IsNullOrEmpty(result.Error))
-                    result.Error = $"No connection to the Internet. Status code {statustCode}";
+                    result.Error = $"No connection to the Internet. Status code {statusCode}";
 
                 return result;
             }

@@ -25,14 +25,14 @@ namespace ScratchMap.Services
                 version += " iOS";
             }
 
-            List<ErrorMessage> allMesssage = await db.GetItemsAsync<ErrorMessage>(t => true);
-            if (allMesssage.Count == 0)
+            List<ErrorMessage> allMessages = await db.GetItemsAsync<ErrorMessage>(t => true);
+            if (allMessages.Count == 0)
             {
                 return true;
             }
 
             Guid deviceKey = await GetDeviceKey();
-            var sendResult = await restService.SendErrorList(deviceKey, allMesssage, version);
+            var sendResult = await restService.SendErrorList(deviceKey, allMessages, version);
             if (sendResult.Success)
             {
                 // Reports stay stored when sending fails, so a later call sends them again. The
