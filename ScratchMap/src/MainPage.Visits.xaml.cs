@@ -97,7 +97,7 @@ namespace ScratchMap
                 // 222 m is the radius within which a rated spot counts as actually visited; with a
                 // cached fix 300 m away, the visit still gets one more check against a fresh
                 // location below.
-                if (distance.Meters < 222)
+                if (distance.Meters < VisitService.RealVisitMeters)
                 {
                     isRealVisit = true;
                 }
@@ -112,7 +112,7 @@ namespace ScratchMap
                         distance = Distance.BetweenPositions(
                             position,
                             new Position(this.myLocation.Latitude, this.myLocation.Longitude));
-                        if (distance.Meters < 222)
+                        if (distance.Meters < VisitService.RealVisitMeters)
                         {
                             isRealVisit = true;
                         }

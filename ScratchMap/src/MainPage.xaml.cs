@@ -194,26 +194,26 @@ namespace ScratchMap
 
                 if (filterVisits.World)
                 {
-                    var stackWords = mapContext.Words.ToList();
-                    while (stackWords.Count > 0)
+                    var stackWorlds = mapContext.Worlds.ToList();
+                    while (stackWorlds.Count > 0)
                     {
-                        if (!CheckFilterTag(filterVisits.TagID, stackWords[0].TagID))
+                        if (!CheckFilterTag(filterVisits.TagID, stackWorlds[0].TagID))
                         {
-                            stackWords.Remove(stackWords[0]);
+                            stackWorlds.Remove(stackWorlds[0]);
                             continue;
                         }
 
-                        var currentPoint = new Position(stackWords[0].Latitude, stackWords[0].Longitude);
+                        var currentPoint = new Position(stackWorlds[0].Latitude, stackWorlds[0].Longitude);
                         // Every remaining point within distanceMeters of the first one is merged
                         // into one circle, then removed, so each point is drawn exactly once. The
                         // loop ends because the first point is always within zero metres of
                         // itself.
-                        var points = stackWords.Where(pp => Distance.BetweenPositions(new Position(pp.Latitude, pp.Longitude), currentPoint).Meters <= distanceMeters).ToArray();
+                        var points = stackWorlds.Where(pp => Distance.BetweenPositions(new Position(pp.Latitude, pp.Longitude), currentPoint).Meters <= distanceMeters).ToArray();
                         // When the user's own or shared visits are also shown, world circles use
                         // the white layer 1 style so the coloured circles drawn later stand out
                         // above them.
                         BuildCircles(points, mapContext.Me.Count > 0 && (filterVisits.Me || filterVisits.Shared) ? 1 : 0);
-                        points.ForEach(row => stackWords.Remove(row));
+                        points.ForEach(row => stackWorlds.Remove(row));
                     }
 
                     // Recommendation pins are only rebuilt when the tag filter changes, so the

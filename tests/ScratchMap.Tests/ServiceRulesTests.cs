@@ -103,12 +103,12 @@ namespace ScratchMap.Tests
 
             var mine = await visits.GetList(new FilterVisit { Me = true });
             Assert.Equal("Київ", Assert.Single(mine.Me).City);
-            Assert.Empty(mine.Words);
+            Assert.Empty(mine.Worlds);
             Assert.Empty(mine.Shared);
             Assert.Empty(mine.Recommendations);
 
             var others = await visits.GetList(new FilterVisit { World = true, Shared = true });
-            Assert.True(Assert.Single(others.Words).IsRealVisit);
+            Assert.True(Assert.Single(others.Worlds).IsRealVisit);
             Assert.Equal("Собор", Assert.Single(others.Recommendations).Label);
             Assert.Equal("c0de0001", Assert.Single(others.Shared).Code);
         }

@@ -9,7 +9,7 @@ namespace ScratchMap.Models
             Me = new List<VisitCard>();
         }
         public List<VisitCard> Me { get;  set; }
-        public List<CircleVisit> Words { get; internal set; }
+        public List<CircleVisit> Worlds { get; internal set; }
         public List<CircleVisit> Shared { get; internal set; }       
         public List<RecommendationVisit> Recommendations { get; internal set; }
     }

@@ -12,10 +12,11 @@ namespace ScratchMap.Services
     public class VisitService : BaseService
     {
         /// <summary>
-        /// Radius in meters within which a position counts as reaching a recommendation. The
-        /// comparison is strict, so exactly 222 m does not count.
+        /// Radius in meters within which a rated position counts as a real visit, near the GPS
+        /// fix, and as reaching a recommendation. The comparison is strict, so exactly 222 m does
+        /// not count.
         /// </summary>
-        public const double RealMistakeMeters = 222d;
+        public const double RealVisitMeters = 222d;
         public VisitService(SQLDatabase database, RestService rest) : base(database, rest)
         {
         }
@@ -47,12 +48,12 @@ namespace ScratchMap.Services
 
             // Start with completed empty tasks so that WhenAll and .Result work when a filter is
             // off. The World flag loads both world visits and recommendations.
-            var wordTask = Task.FromResult(new List<WorldVisit>());
+            var worldTask = Task.FromResult(new List<WorldVisit>());
             var sharedTask = Task.FromResult(new List<SharedVisit>());
             var recommendationsTask = Task.FromResult(new List<Recommendation>());
             if(filter.World)
             {
-                wordTask = db.GetItemsAsync<WorldVisit>(t => true);
+                worldTask = db.GetItemsAsync<WorldVisit>(t => true);
                 recommendationsTask = db.GetItemsAsync<Recommendation>(t => true);
             }
             if(filter.Shared)
@@ -60,12 +61,12 @@ namespace ScratchMap.Services
                 sharedTask = db.GetItemsAsync<SharedVisit>(t => true);
             }
 
-            await Task.WhenAll(new Task[] { wordTask, sharedTask, recommendationsTask });
+            await Task.WhenAll(new Task[] { worldTask, sharedTask, recommendationsTask });
 
             var mapContext = new MapContext
             {
                 Me = myVisits,
-                Words = wordTask.Result.Select(cc =>
+                Worlds = worldTask.Result.Select(cc =>
                 {
                     // World entries are always shown as real visits.
                     return new CircleVisit
@@ -108,7 +109,7 @@ namespace ScratchMap.Services
         }
 
         /// <summary>
-        /// Returns the first recommendation, in table order, that lies within RealMistakeMeters. It
+        /// Returns the first recommendation, in table order, that lies within RealVisitMeters. It
         /// is marked done and written to the database before returning. Returns null if none is
         /// close enough.
         /// </summary>
@@ -117,7 +118,7 @@ namespace ScratchMap.Services
             var recommendations = await db.GetItemsAsync<Recommendation>(t => true);
             foreach (var recommend in recommendations)
             {
-                if (Distance.BetweenPositions(position, new Position(recommend.Latitude, recommend.Longitude)).Meters < RealMistakeMeters)
+                if (Distance.BetweenPositions(position, new Position(recommend.Latitude, recommend.Longitude)).Meters < RealVisitMeters)
                 {
                     recommend.IsDone = true;
                     await db.UpdateAsync(recommend);
@@ -249,7 +250,7 @@ namespace ScratchMap.Services
         /// Returns true when there is no user row or LastSync is before year 2000, which means
         /// never synced.
         /// </summary>
-        internal async Task<bool> Sync(bool req = false)
+        internal async Task<bool> Sync(bool force = false)
         {
             // 1. take the dirty visits; they are marked synced only once the server took them
             var visits = await db.GetItemsAsync<Visit>(t => t.IsSync == false);
@@ -262,7 +263,7 @@ namespace ScratchMap.Services
                 // A sync runs when forced, when local changes exist, or when the last one was more
                 // than 0.8 days (about 19.2 hours) ago.
                 if (
-                    req ||                // direct sync
+                    force ||              // direct sync
                     visits.Any() ||       // local changes
                     (DateTime.Now - user.LastSync).TotalDays > 0.8) // per day sync
                 {
