@@ -27,7 +27,7 @@ namespace ScratchMap
         private StackLayout boxVisitEditing;
         private ImageButton viewVisitMinus;
         private ImageButton viewVisitAverage;
-        private ImageButton viewVisitPluse;
+        private ImageButton viewVisitPlus;
         private ImageButton viewVisitIsRealVisit;
         private Label lblNameVisitEditing;
         private ImageButton tagInteresting;
@@ -38,7 +38,7 @@ namespace ScratchMap
         private ImageButton tagShop;
         private StackLayout boxFilters;
         private ImageButton filterTypeMe;
-        private ImageButton filterTypeWords;
+        private ImageButton filterTypeWorlds;
         private ImageButton filterTypeFriends;
         private StackLayout filterListFriends;
         private ImageButton filterInteresting;
@@ -197,8 +197,8 @@ namespace ScratchMap
             PlaceInGrid(grid, viewVisitMinus, 0, 0);
             viewVisitAverage = CreateVisitStateButton(imgButtonStyle, "Average");
             PlaceInGrid(grid, viewVisitAverage, 0, 0);
-            viewVisitPluse = CreateVisitStateButton(imgButtonStyle, "Pluse");
-            PlaceInGrid(grid, viewVisitPluse, 0, 0);
+            viewVisitPlus = CreateVisitStateButton(imgButtonStyle, "Pluse");
+            PlaceInGrid(grid, viewVisitPlus, 0, 0);
             viewVisitIsRealVisit = CreateVisitStateButton(imgButtonStyle, "gps");
             PlaceInGrid(grid, viewVisitIsRealVisit, 0, 1);
 
@@ -291,7 +291,7 @@ namespace ScratchMap
             // ClassId ("me", "words", "friends") tells the shared TypeFilter_Clicked handler which
             // button was pressed.
             filterTypeMe = AddTypeFilterButton(grid, imgButtonStyle, 0, "me", "me_dis");
-            filterTypeWords = AddTypeFilterButton(grid, imgButtonStyle, 2, "words", "words_dis");
+            filterTypeWorlds = AddTypeFilterButton(grid, imgButtonStyle, 2, "words", "words_dis");
             filterTypeFriends = AddTypeFilterButton(grid, imgButtonStyle, 4, "friends", "friends_dis");
 
             filterListFriends = new StackLayout

@@ -146,7 +146,7 @@ namespace ScratchMap
             // Only one of the three rating views is shown: below zero, zero, or above zero.
             this.viewVisitMinus.IsVisible = visit.Rating < 0;
             this.viewVisitAverage.IsVisible = visit.Rating == 0;
-            this.viewVisitPluse.IsVisible = visit.Rating > 0;
+            this.viewVisitPlus.IsVisible = visit.Rating > 0;
             this.viewVisitIsRealVisit.IsVisible = visit.IsRealVisit;
 
             visitService.Sync(false);

@@ -29,7 +29,7 @@ namespace ScratchMap
         private FilterVisit filterVisits;
         private int lastTagID = 0;
 
-        public static object lockers = new object();
+        public static object locker = new object();
 
 
         public MainPage():this(DependencyService.Get<VisitService>(), DependencyService.Get<UserService>(), DependencyService.Get<IFirebaseAnalyticsService>())
@@ -63,11 +63,11 @@ namespace ScratchMap
         /// rebuild.
         /// </summary>
         double zoomMeters = 1;
-        public MainPage(VisitService visitService, UserService userService, IFirebaseAnalyticsService trackers)
+        public MainPage(VisitService visitService, UserService userService, IFirebaseAnalyticsService firebaseService)
         {
             InitializeComponent();
 
-            firebaseService = trackers;
+            this.firebaseService = firebaseService;
 
             this.visitService = visitService;
             this.userService = userService;
@@ -129,7 +129,7 @@ namespace ScratchMap
         {
             filterTypeMe.Source = filterVisits.Me ? "me" : "me_dis";
             filterTypeFriends.Source = filterVisits.Shared ? "friends" : "friends_dis";
-            filterTypeWords.Source = filterVisits.World ? "words" : "words_dis";
+            filterTypeWorlds.Source = filterVisits.World ? "words" : "words_dis";
 
             filterInteresting.Source = GetTagSource(filterVisits.TagID, TagEnum.interesting);
             filterChild.Source = GetTagSource(filterVisits.TagID, TagEnum.child);
@@ -182,7 +182,7 @@ namespace ScratchMap
             if (map.VisibleRegion == null)
                 return;
             // The shared lock stops two redraws from interleaving changes to MapElements.
-            lock (lockers)
+            lock (locker)
             {
                 map.MapElements.Clear();
 
@@ -366,20 +366,20 @@ namespace ScratchMap
 
             // The colour comes from the mean rating of the group, and the circle is placed at the
             // plain average of its coordinates.
-            var (item1, item2) = GetColor(rating / points.Length, layer);
+            var (strokeColor, fillColor) = GetColor(rating / points.Length, layer);
 
             // The circle radius is a tenth of the visible radius, so circles keep the same size on
             // screen at any zoom.
-            var raduis = map.VisibleRegion.Radius.Meters / 10;
-            var cc = new Circle()
+            var radius = map.VisibleRegion.Radius.Meters / 10;
+            var circle = new Circle()
             {
                 Center = new Position(latitude / points.Length, longitude / points.Length),
-                Radius = new Distance(raduis),
-                StrokeColor = item1,
+                Radius = new Distance(radius),
+                StrokeColor = strokeColor,
                 StrokeWidth = (float)Math.Sqrt(10 * points.Length),
-                FillColor = item2,
+                FillColor = fillColor,
             };
-            map.MapElements.Add(cc);
+            map.MapElements.Add(circle);
         }
 
 
@@ -402,17 +402,17 @@ namespace ScratchMap
         {
             if (e.PropertyName == nameof(CustomMap.VisibleRegion) && map.VisibleRegion != null)
             {
-                var ss = map.VisibleRegion.Radius;
+                var radius = map.VisibleRegion.Radius;
 
-                var ff = (1 - (ss.Meters / zoomMeters)) * 100;
+                var changePercent = (1 - (radius.Meters / zoomMeters)) * 100;
 
                 // The visits are only rebuilt when the visible radius has changed by more than
                 // 4.5% since the last rebuild. For example, with zoomMeters at 1000 and a new
-                // radius of 1050, ff is -5, so the map is redrawn and 1050 becomes the new
-                // reference.
-                if (ff < -4.5 || ff > 4.5)
+                // radius of 1050, changePercent is -5, so the map is redrawn and 1050 becomes the
+                // new reference.
+                if (changePercent < -4.5 || changePercent > 4.5)
                 {
-                    zoomMeters = ss.Meters;
+                    zoomMeters = radius.Meters;
                     BuildVisits();
                 }
             }
@@ -472,7 +472,7 @@ namespace ScratchMap
             // Only one pin the user is editing exists at a time. Any earlier pin and panel are
             // cleared first.
             Clear();
-            var d = new Pin
+            var pin = new Pin
             {
                 Label = "",
                 Address = "",
@@ -480,14 +480,14 @@ namespace ScratchMap
                 Position = position
             };
 
-            d.MarkerClicked += (object sender, PinClickedEventArgs e) =>
+            pin.MarkerClicked += (object sender, PinClickedEventArgs e) =>
             {
                 // The default info window is suppressed, because the pin carries no label.
                 e.HideInfoWindow = true;
             };
 
 
-            map.Pins.Add(d);
+            map.Pins.Add(pin);
             // A pin placed by tapping the map opens the rating box, while a pin at the current
             // location opens the editing box.
             if (isEdit)

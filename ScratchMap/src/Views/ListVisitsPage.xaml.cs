@@ -18,11 +18,11 @@ namespace ScratchMap.Views
         {
         }
 
-        public ListVisitsPage(VisitService service, IFirebaseAnalyticsService trackers)
+        public ListVisitsPage(VisitService service, IFirebaseAnalyticsService firebaseService)
         {
             InitializeComponent();
             visitService = service;
-            firebaseService = trackers;
+            this.firebaseService = firebaseService;
 
             // Before App.StartFullData, the loader, ad view and banner are all hidden; after it,
             // only the ad unit id is set, and only for iOS and Android.
