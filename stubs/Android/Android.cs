@@ -316,10 +316,6 @@ namespace Android.Graphics
 
 namespace Android.Views
 {
-    public class MotionEvent
-    {
-    }
-
     public class View
     {
         public View(Android.Content.Context context)

@@ -141,19 +141,4 @@ namespace Xamarin.Essentials
             return done.Task;
         }
     }
-
-    public struct DisplayInfo
-    {
-        public DisplayInfo(double height)
-        {
-            Height = height;
-        }
-
-        public double Height { get; }
-    }
-
-    public static class DeviceDisplay
-    {
-        public static DisplayInfo MainDisplayInfo => new DisplayInfo(2340);
-    }
 }

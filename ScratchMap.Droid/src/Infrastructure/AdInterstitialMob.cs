@@ -41,9 +41,9 @@ namespace ScratchMap.Droid.Infrastructure
         {
             ActivityIndicator load;
 
-            public MyInterstitialAdLoadCallback(ActivityIndicator _load)
+            public MyInterstitialAdLoadCallback(ActivityIndicator load)
             {
-                this.load = _load;
+                this.load = load;
             }
 
             public override void OnAdLoaded(InterstitialAd interstitialAd)

@@ -4,7 +4,6 @@ using Android.Gms.Ads;
 using Android.Widget;
 using ScratchMap.Droid.Infrastructure;
 using ScratchMap.UserControl;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -39,12 +38,7 @@ namespace ScratchMap.Droid.Infrastructure
 
         private AdView CreateAdView()
         {
-            DisplayInfo mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
-
-            double h = mainDisplayInfo.Height;
-
-            // The banner size is fixed at LargeBanner and does not depend on the display height
-            // read above.
+            // The banner size is fixed at LargeBanner.
             var adView = new AdView(Context)
             {
                 AdSize = AdSize.LargeBanner,
@@ -65,10 +59,10 @@ namespace ScratchMap.Droid.Infrastructure
         {
             ActivityIndicator load;
             AdBannerView banner;
-            public MyAdListener(ActivityIndicator _load, AdBannerView _banner)
+            public MyAdListener(ActivityIndicator load, AdBannerView banner)
             {
-                load = _load;
-                banner = _banner;
+                this.load = load;
+                this.banner = banner;
             }
 
             public override void OnAdLoaded()

@@ -15,7 +15,6 @@ using Xamarin.Forms.Maps;
 using Xamarin.Forms.Maps.Android;
 using Xamarin.Forms.Platform.Android;
 using Map = Xamarin.Forms.Maps.Map;
-using MotionEvent = Android.Views.MotionEvent;
 using View = Android.Views.View;
 
 [assembly: ExportRenderer(typeof(CustomMap), typeof(CustomMapRenderer))]
@@ -68,9 +67,8 @@ namespace ScratchMap.Droid.Infrastructure
 
         protected override MarkerOptions CreateMarker(Pin pin)
         {
-            if (pin is CustomPin)
+            if (pin is CustomPin customPin)
             {
-                var customPin = (CustomPin)pin;
                 var marker = new MarkerOptions();
                 marker.SetPosition(new LatLng(pin.Position.Latitude, pin.Position.Longitude));
                 marker.SetTitle(pin.Label);
@@ -149,7 +147,7 @@ namespace ScratchMap.Droid.Infrastructure
                 }
                 else
                 {
-                    getBitmapFromURL(customPin.Name).ContinueWith(download => Device.BeginInvokeOnMainThread(() =>
+                    GetBitmapFromUrl(customPin.Name).ContinueWith(download => Device.BeginInvokeOnMainThread(() =>
                     {
                         imageMarker = marker;
                         imageBitmap = download.Result;
@@ -182,9 +180,9 @@ namespace ScratchMap.Droid.Infrastructure
             return null;
         }
 
-        CustomPin GetCustomPin(Marker annotation)
+        CustomPin GetCustomPin(Marker marker)
         {
-            var position = new Xamarin.Forms.Maps.Position(annotation.Position.Latitude, annotation.Position.Longitude);
+            var position = new Xamarin.Forms.Maps.Position(marker.Position.Latitude, marker.Position.Longitude);
             // This throws if OnElementChanged has not yet set customPins.
             foreach (var pin in customPins)
             {
@@ -196,7 +194,7 @@ namespace ScratchMap.Droid.Infrastructure
             return null;
         }
 
-        public Task<Android.Graphics.Bitmap> getBitmapFromURL(string src)
+        public Task<Android.Graphics.Bitmap> GetBitmapFromUrl(string src)
         {
             return Task.Run(() => {
 
@@ -208,8 +206,7 @@ namespace ScratchMap.Droid.Infrastructure
                     connection.Connect();
                     using (var input = connection.InputStream)
                     {
-                        var myBitmap = Android.Graphics.BitmapFactory.DecodeStream(input);
-                        return myBitmap;
+                        return Android.Graphics.BitmapFactory.DecodeStream(input);
                     }
                 }
                 catch

@@ -19,9 +19,9 @@ namespace ScratchMap.Droid.Infrastructure
 
         public void StopHttpMetric(object metric, int statusCode) {
             // The argument must be the object returned by StartHttpMetric, or this cast throws.
-            var httppMetric = (HttpMetric)metric;
-            httppMetric.SetHttpResponseCode(statusCode);
-            httppMetric.Stop();
+            var httpMetric = (HttpMetric)metric;
+            httpMetric.SetHttpResponseCode(statusCode);
+            httpMetric.Stop();
         }
     }
 }
