@@ -173,8 +173,7 @@ namespace ScratchMap
                     var item = mapContext.Me.Where(v => v.VisitID == CurrentVisitID).FirstOrDefault();
                     if (item != null)
                     {
-                        var result = default(string);
-                        result = await visitService.Delete(CurrentVisitID.Value);
+                        var result = await visitService.Delete(CurrentVisitID.Value);
                         if (!String.IsNullOrEmpty(result))
                         {
                             await this.DisplayAlert(Localization.Resources.Error, result, Localization.Resources.OK);
@@ -238,12 +237,12 @@ namespace ScratchMap
             // image name and filter key.
             if (imgButton.Source.ToString().EndsWith("_dis"))
             {
-                imgButton.Source = classID.ToString();
+                imgButton.Source = classID;
                 state = true;
             }
             else
             {
-                imgButton.Source = classID.ToString() + "_dis";
+                imgButton.Source = classID + "_dis";
                 state = false;
             }
 

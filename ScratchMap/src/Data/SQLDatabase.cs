@@ -101,14 +101,11 @@ namespace ScratchMap.Data
                 {
                     return database.RunInTransactionAsync(db =>
                     {
-                        int rows = 0;
                         foreach (T item in items)
                         {
-                            // Each item is matched by its primary key; the row count is summed but
-                            // never returned.
-                            rows += db.Delete(item);
+                            // Each item is matched by its primary key.
+                            db.Delete(item);
                         }
-                        return;
                     });
                 }
                 return Task.FromResult(0);
@@ -123,13 +120,11 @@ namespace ScratchMap.Data
                 {
                     return database.RunInTransactionAsync(db =>
                     {
-                        int rows = 0;
                             foreach (Guid primaryKey in primaryKeys)
                         {
                             // Deletes by key value, so T must mark a Guid primary key.
-                            rows += db.Delete<T>(primaryKey);
+                            db.Delete<T>(primaryKey);
                         }
-                        return;
                     });
                 }
                 return Task.FromResult(0);

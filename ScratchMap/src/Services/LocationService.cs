@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Essentials = Xamarin.Essentials;
 
 using Xamarin.Essentials;
 using Xamarin.Forms.Maps;
