@@ -80,11 +80,11 @@ namespace Android.OS
 {
     public class Bundle
     {
-        public Dictionary<string, string> Values { get; } = new Dictionary<string, string>();
+        readonly Dictionary<string, string> values = new Dictionary<string, string>();
 
         public void PutString(string key, string value)
         {
-            Values[key] = value;
+            values[key] = value;
         }
     }
 

@@ -11,7 +11,7 @@ namespace Firebase.Analytics
         static readonly FirebaseAnalytics instance = new FirebaseAnalytics();
 
         public List<(string Name, Bundle Parameters)> Events { get; } = new List<(string, Bundle)>();
-        public Dictionary<string, string> UserProperties { get; } = new Dictionary<string, string>();
+        readonly Dictionary<string, string> userProperties = new Dictionary<string, string>();
 
         public static FirebaseAnalytics GetInstance(Android.Content.Context context) => instance;
 
@@ -25,7 +25,7 @@ namespace Firebase.Analytics
 
         public void SetUserProperty(string name, string value)
         {
-            UserProperties[name] = value;
+            userProperties[name] = value;
         }
     }
 }

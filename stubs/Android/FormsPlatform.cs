@@ -182,17 +182,17 @@ namespace Xamarin.Forms.Platform.Android
 
         internal static void Render(Element element, Context context)
         {
-            if (element is VisualElement shown)
+            if (element is VisualElement visual)
             {
-                shown.IsPlatformEnabled = true;
-            }
-            if (element is VisualElement visual && !renderers.ContainsKey(visual) && Registrar.Registered.GetHandlerType(visual.GetType()) != null)
-            {
-                var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(visual, context);
-                if (renderer != null)
+                visual.IsPlatformEnabled = true;
+                if (!renderers.ContainsKey(visual) && Registrar.Registered.GetHandlerType(visual.GetType()) != null)
                 {
-                    renderers[visual] = renderer;
-                    renderer.SetElement(visual);
+                    var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(visual, context);
+                    if (renderer != null)
+                    {
+                        renderers[visual] = renderer;
+                        renderer.SetElement(visual);
+                    }
                 }
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())

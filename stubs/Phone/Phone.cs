@@ -213,9 +213,6 @@ namespace ScratchMap.Phone
                 case ImageButton button:
                     text.AppendLine($"[{Tappable(() => ((IButtonController)button).SendClicked())}] ({Image(button.Source)})");
                     break;
-                case Button button:
-                    text.AppendLine($"[{Tappable(() => ((IButtonController)button).SendClicked())}] \"{button.Text}\"");
-                    break;
                 case Label label:
                     var tapsOf = label.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
                     var number = tapsOf.Any() ? $"[{Tappable(() => tapsOf.ForEach(t => t.SendTapped(label)))}] " : "";

@@ -12,7 +12,6 @@ namespace Xamarin.Essentials
 {
     public enum GeolocationAccuracy
     {
-        Default,
         Best
     }
 
@@ -88,13 +87,11 @@ namespace Xamarin.Essentials
 
     public enum DeviceType
     {
-        Unknown,
         Virtual
     }
 
     public enum DeviceIdiom
     {
-        Unknown,
         Phone
     }
 
